@@ -7,6 +7,8 @@ using Clients.NewPay.Pos;
 using Clients.NewPay.StaffClient;
 using Clients.NewPay.WebSocket;
 using LazyCache;
+using Plugin.App.Interfaces;
+using Plugin.App.Services;
 using Plugin.Sdk.Interfaces;
 using Plugin.Sdk.Services;
 using Resto.Front.Api;
@@ -70,6 +72,11 @@ namespace Plugin
         {
             container.Resolve<IYPayService>()
                 .Start();
+
+            var operationService = container.Resolve<IOperationService>();
+            subscription.Add(operationService.RegisterPaymentSystem(container.Resolve<YandexPayPaymentProcessor>()));
+            subscription.Add(operationService.AddButtonToPluginsMenu("Настройка Яндекс Пэй",
+                viewManager => container.Resolve<IViewService>().ShowYandexPayConfiguratorDialog(viewManager)));
         }
 
         public void Stop(IContainer container)

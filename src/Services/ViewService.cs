@@ -13,6 +13,7 @@ using Plugin.Sdk.Wpf.Enums;
 using Plugin.Sdk.Wpf.Extensions;
 using Plugin.Sdk.Wpf.Helpers;
 using Plugin.Sdk.Wpf.Interfaces;
+using Plugin.App.Wpf.ViewModels;
 using Plugin.App.Wpf.ViewModels.Configs;
 using Plugin.App.Enums;
 using System;

@@ -10,7 +10,6 @@ using Plugin.App.Enums;
 using Plugin.Sdk.Logging;
 using Plugin.Sdk.Wpf.ViewModels;
 using QRCoder;
-using QRCoder.Xaml;
 using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
 using Serilog;

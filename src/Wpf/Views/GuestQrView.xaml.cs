@@ -2,6 +2,7 @@ using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using Plugin.App.Wpf.ViewModels;
 using Plugin.App.Wpf.ViewModels.Configs;
 using ReactiveUI;
 using Splat;
