@@ -133,7 +133,7 @@ namespace Plugin.Sdk.Wpf.Services
             screen.View = window;
             screen.Router.CurrentViewModel
                 .Where(viewModel => viewModel != null)
-                .Subscribe(viewModel => window.Content = CreateView(viewModel));
+                .Subscribe(viewModel => window.Dispatcher.Invoke(() => window.Content = CreateView(viewModel)));
             return window;
         }
 
