@@ -70,8 +70,7 @@ namespace Plugin.Sdk.Wpf.Services
                     window.Width = screen.Bounds.Width;
                     window.Height = screen.Bounds.Height;
                     window.Closed += (sender, args) => window.Dispatcher.InvokeShutdown();
-                    viewModel = Resolve<TViewModel>(appScreen, parameters);
-                    appScreen.Router.Navigate.Execute(viewModel).Subscribe();
+                    viewModel = NavigateTo<TViewModel>(appScreen, parameters);
                     window.Show();
                     shown.Set();
                     Dispatcher.Run();
@@ -86,7 +85,7 @@ namespace Plugin.Sdk.Wpf.Services
         }
 
         public void Navigate<TViewModel>(IScreen screen, params Parameter[] parameters) where TViewModel : IRoutableViewModel
-            => screen.Router.Navigate.Execute(Resolve<TViewModel>(screen, parameters)).Subscribe();
+            => NavigateTo<TViewModel>(screen, parameters);
 
         public void ShowNotification(string title, string content, string actionText)
         {
@@ -120,8 +119,13 @@ namespace Plugin.Sdk.Wpf.Services
             thread.Join();
         }
 
-        private TViewModel Resolve<TViewModel>(IScreen screen, Parameter[] parameters)
-            => _scope.Resolve<TViewModel>(parameters.Concat(new[] { new TypedParameter(typeof(IScreen), screen) }));
+        /// <summary>Resolves the view model with the screen and the parameters, and navigates the screen to it.</summary>
+        private TViewModel NavigateTo<TViewModel>(IScreen screen, Parameter[] parameters) where TViewModel : IRoutableViewModel
+        {
+            var viewModel = _scope.Resolve<TViewModel>(parameters.Concat(new[] { new TypedParameter(typeof(IScreen), screen) }));
+            screen.Router.Navigate.Execute(viewModel).Subscribe();
+            return viewModel;
+        }
 
         private static Window CreateWindow(AppRouterScreen screen)
         {
