@@ -1,7 +1,7 @@
 /*
- * Logs the running OS version. Returns true when the major number is below 6 or the minor number
- * is below 2; PurchaseService then polls instead of opening a socket. Example: 6.1 gives true and
- * 6.2 gives false.
+ * Logs the running OS version. Returns true when the major number is below 6, or is 6 and the
+ * minor number is below 2; PurchaseService then polls instead of opening a socket. Example: 6.1
+ * gives true, and 6.2 and 10.0 give false.
  */
 using System.Runtime.CompilerServices;
 using Serilog;
@@ -14,7 +14,7 @@ namespace Plugin.App.Extensions
         {
           var version = System.Environment.OSVersion.Version;
           logger.Information("[OS version] minor: {minor}, major: {major}", version.Minor, version.Major);
-          return version.Major < 6 || (version.Major >= 6 && version.Minor < 2);
+          return version.Major < 6 || (version.Major == 6 && version.Minor < 2);
         }
     }
 }

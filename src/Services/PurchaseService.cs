@@ -307,26 +307,14 @@ namespace Plugin.App.Services
                     }
                     else if (item is IOrderCompoundItem compoundItem)
                     {
-                        // Example: primary 300, secondary 200 and common modifiers totalling 50,
-                        // with no available modifiers, give 550. Null collections add 0, and Sum
-                        // skips null modifier prices.
+                        // Example: primary 300, secondary 200 and common modifiers totalling 50
+                        // give 550; modifiers the menu only offers are not counted. Null
+                        // collections add 0.
                         var price = compoundItem.PrimaryComponent?.Price ?? 0;
 
                         price += compoundItem.SecondaryComponent?.Price ?? 0;
 
                         price += compoundItem.CommonModifiers?.Sum(modifier => modifier.ResultSum) ?? 0;
-
-                        price += compoundItem.AvailableCommonGroupModifiers?.Sum(modifier =>
-                            modifier.Items.Sum(childModifer => childModifer.Product?.Price)) ?? 0;
-
-                        price += compoundItem.AvailableCommonSimpleModifiers?.Sum(modifier =>
-                            modifier.Product.Price) ?? 0;
-
-                        price += compoundItem.AvailableComponentGroupModifiers?.Sum(modifier =>
-                            modifier.Items.Sum(childModifer => childModifer.Product?.Price)) ?? 0;
-
-                        price += compoundItem.AvailableComponentSimpleModifiers?.Sum(modifier =>
-                            modifier.Product.Price) ?? 0;
 
                         return new OrderItem
                         {

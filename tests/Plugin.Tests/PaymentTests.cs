@@ -40,12 +40,12 @@ namespace Plugin.Tests
             {
                 var purchaseService = TestPlugin.Resolve<IPurchaseService>();
 
-                var data = purchaseService.CreateAndGetPayData(975, NewOrder().Items);
+                var data = purchaseService.CreateAndGetPayData(950, NewOrder().Items);
 
                 Assert.True(data.Success, data.ErrorMessage);
                 var sale = plugin.Service.GetSale(data.SaleToken);
-                Assert.Equal(975, sale.Cost);
-                Assert.Equal(new[] { ("Доставка", 1m, 100m), ("Кофе", 2m, 150m), ("Пицца", 1m, 575m) },
+                Assert.Equal(950, sale.Cost);
+                Assert.Equal(new[] { ("Доставка", 1m, 100m), ("Кофе", 2m, 150m), ("Пицца", 1m, 550m) },
                     sale.Items.Select(item => (item.Title, item.Amount, item.Price)));
                 Assert.Equal(PayStatus.NotPaid, purchaseService.IsPaid(data.SaleToken, false));
 

@@ -398,7 +398,7 @@ namespace Plugin.App.Wpf.ViewModels.Configs
         /// </summary>
         public bool CanForceCheck(DateTime lastForce)
         {
-            return lastForce.AddSeconds(10) >= DateTime.Now;
+            return lastForce.AddSeconds(10) <= DateTime.Now;
         }
     }
 }
