@@ -30,6 +30,7 @@ namespace Plugin.App.Services
         private readonly IYandexPayWebSocketClient _webSocketClient;
         private readonly IAppCache _appCache;
         private readonly ILogger _logger;
+        private readonly object _payStatusLock = new object();
 
 
         public PurchaseService(
@@ -189,19 +190,24 @@ namespace Plugin.App.Services
             // call at t=0 queries the service, and calls before t=5 s reuse that answer. In socket
             // mode NotPaid is cached for just 100 ms, so a missing callback is re-checked almost
             // every call.
-            return _appCache.GetOrAdd($"PayCallback {saleToken}", (options) =>
+            // The lock keeps OnPay from writing between GetOrAdd's lookup and its entry, which
+            // would replace the pushed status with NotPaid.
+            lock (_payStatusLock)
             {
-                if (EnvironmentExtension.ActualOsVersion(_logger))
+                return _appCache.GetOrAdd($"PayCallback {saleToken}", (options) =>
                 {
-                    options.AbsoluteExpiration = DateTimeOffset.Now.AddSeconds(5);
-                    return ForcePaidCheck(saleToken);
-                }
-                else
-                {
-                    options.AbsoluteExpiration = DateTimeOffset.Now.AddMilliseconds(100);
-                    return PayStatus.NotPaid;
-                }
-            });
+                    if (EnvironmentExtension.ActualOsVersion(_logger))
+                    {
+                        options.AbsoluteExpiration = DateTimeOffset.Now.AddSeconds(5);
+                        return ForcePaidCheck(saleToken);
+                    }
+                    else
+                    {
+                        options.AbsoluteExpiration = DateTimeOffset.Now.AddMilliseconds(100);
+                        return PayStatus.NotPaid;
+                    }
+                });
+            }
         }
 
         /// <summary>
@@ -272,7 +278,10 @@ namespace Plugin.App.Services
                 payStatus = PayStatus.NotPaid;
             }
 
-            _appCache.Add($"PayCallback {responce.SaleToken}", payStatus);
+            lock (_payStatusLock)
+            {
+                _appCache.Add($"PayCallback {responce.SaleToken}", payStatus);
+            }
         }
 
         /// <summary>
