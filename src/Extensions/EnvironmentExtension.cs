@@ -10,7 +10,7 @@ namespace Plugin.App.Extensions
 {
     public static class EnvironmentExtension
     {
-        public static bool ActualOsVersion(ILogger logger)
+        public static bool IsLegacyOsVersion(ILogger logger)
         {
           var version = System.Environment.OSVersion.Version;
           logger.Information("[OS version] minor: {minor}, major: {major}", version.Minor, version.Major);

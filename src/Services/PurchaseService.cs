@@ -1,6 +1,6 @@
 /*
  * Creates payments through the payment client from the order's items, then tracks each payment's
- * outcome in one shared cache key per sale token, "PayCallback {saleToken}". Where ActualOsVersion
+ * outcome in one shared cache key per sale token, "PayCallback {saleToken}". Where IsLegacyOsVersion
  * returns false, a WebSocket wait starts after creation, and OnPay writes the pushed status into
  * that key for IsPaid to read. Where it returns true, no socket is opened and IsPaid polls
  * ForcePaidCheck instead. CancelPay without a token stops the socket wait and cancels. With a
@@ -84,9 +84,9 @@ namespace Plugin.App.Services
             }
 
             // The socket wait starts only here, before returning. Its callback OnPay fills the
-            // cache entry that IsPaid reads. Where ActualOsVersion is true, nothing listens and
+            // cache entry that IsPaid reads. Where IsLegacyOsVersion is true, nothing listens and
             // IsPaid polls instead.
-            if (!EnvironmentExtension.ActualOsVersion(_logger))
+            if (!EnvironmentExtension.IsLegacyOsVersion(_logger))
             {
                 _webSocketClient.PaymentWaiting(response.Data.DataSocket.WebWocketServer, response.Data.SaleToken, OnPay);
             }
@@ -196,7 +196,7 @@ namespace Plugin.App.Services
             {
                 return _appCache.GetOrAdd($"PayCallback {saleToken}", (options) =>
                 {
-                    if (EnvironmentExtension.ActualOsVersion(_logger))
+                    if (EnvironmentExtension.IsLegacyOsVersion(_logger))
                     {
                         options.AbsoluteExpiration = DateTimeOffset.Now.AddSeconds(5);
                         return ForcePaidCheck(saleToken);
