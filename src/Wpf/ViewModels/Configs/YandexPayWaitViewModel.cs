@@ -4,7 +4,6 @@ using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using System.Windows;
 using System.Windows.Media;
 using System.Windows.Threading;
 using Clients.NewPay.WebSocket;
@@ -103,7 +102,7 @@ namespace Plugin.App.Wpf.ViewModels.Configs
                                     {
                                         try
                                         {
-                                            ((Window) ((AppRouterScreen) HostScreen).View).Close();
+                                            ((AppRouterScreen) HostScreen).View.Close();
                                         }
                                         finally
                                         {
@@ -164,7 +163,7 @@ namespace Plugin.App.Wpf.ViewModels.Configs
         [Reactive]
         public DrawingImage QrCodeSource { get; set; }
 
-        public Dispatcher Dispatcher => ((DispatcherObject) ((AppRouterScreen) HostScreen).View).Dispatcher;
+        public Dispatcher Dispatcher => ((AppRouterScreen) HostScreen).View.Dispatcher;
 
         /// <summary>
         /// Роутинг страницы
@@ -216,7 +215,7 @@ namespace Plugin.App.Wpf.ViewModels.Configs
                     {
                         try
                         {
-                            ((Window) ((AppRouterScreen) HostScreen).View).Close();
+                            ((AppRouterScreen) HostScreen).View.Close();
                         }
                         finally
                         {
@@ -252,7 +251,7 @@ namespace Plugin.App.Wpf.ViewModels.Configs
                     {
                         try
                         {
-                            ((Window) ((AppRouterScreen) HostScreen).View).Close();
+                            ((AppRouterScreen) HostScreen).View.Close();
                         }
                         finally
                         {
@@ -294,7 +293,7 @@ namespace Plugin.App.Wpf.ViewModels.Configs
                         {
                             try
                             {
-                                ((Window) ((AppRouterScreen) HostScreen).View).Close();
+                                ((AppRouterScreen) HostScreen).View.Close();
                             }
                             finally
                             {
