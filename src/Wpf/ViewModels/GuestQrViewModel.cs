@@ -38,11 +38,10 @@ namespace Plugin.App.Wpf.ViewModels
             SetPaidStateCommand = ReactiveCommand.CreateFromObservable(SetPaidState);
             SetCancelStateCommand = ReactiveCommand.CreateFromObservable(SetCancelState);
 
-            var d = new CompositeDisposable();
-            d.Add(GenerateQrCodeCommand.ThrownExceptions.Subscribe(ex => { _logger.Error(ex, ex.Message); }));
-            d.Add(SetPaidStateCommand.ThrownExceptions.Subscribe(ex => { _logger.Error(ex, ex.Message); }));
-            d.Add(SetCancelStateCommand.ThrownExceptions.Subscribe(ex => { _logger.Error(ex, ex.Message); }));
-            _disposables = d;
+            _disposables = new CompositeDisposable();
+            _disposables.Add(GenerateQrCodeCommand.ThrownExceptions.Subscribe(ex => { _logger.Error(ex, ex.Message); }));
+            _disposables.Add(SetPaidStateCommand.ThrownExceptions.Subscribe(ex => { _logger.Error(ex, ex.Message); }));
+            _disposables.Add(SetCancelStateCommand.ThrownExceptions.Subscribe(ex => { _logger.Error(ex, ex.Message); }));
         }
 
         #region Properties

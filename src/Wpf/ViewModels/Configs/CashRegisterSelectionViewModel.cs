@@ -60,19 +60,18 @@ namespace Plugin.App.Wpf.ViewModels.Configs
             BackCommand = ReactiveCommand.CreateFromObservable(Back);
             SaveConfigCommand = ReactiveCommand.CreateFromObservable(SaveConfig, CanSaveConfigObservable);
 
-            var d = new CompositeDisposable();
-            d.Add(LoadConfigCommand.ThrownExceptions.Subscribe(ex => { _logger.Error(ex, ex.Message); }));
-            d.Add(SaveConfigCommand.ThrownExceptions.Subscribe(ex => { _logger.Error(ex, ex.Message); }));
-            d.Add(BackCommand.ThrownExceptions.Subscribe(ex => { _logger.Error(ex, ex.Message); }));
-            d.Add(LoadPosItemsCommand.ThrownExceptions.Subscribe(ex => { _logger.Error(ex, ex.Message); }));
-            d.Add(Items
+            _disposables = new CompositeDisposable();
+            _disposables.Add(LoadConfigCommand.ThrownExceptions.Subscribe(ex => { _logger.Error(ex, ex.Message); }));
+            _disposables.Add(SaveConfigCommand.ThrownExceptions.Subscribe(ex => { _logger.Error(ex, ex.Message); }));
+            _disposables.Add(BackCommand.ThrownExceptions.Subscribe(ex => { _logger.Error(ex, ex.Message); }));
+            _disposables.Add(LoadPosItemsCommand.ThrownExceptions.Subscribe(ex => { _logger.Error(ex, ex.Message); }));
+            _disposables.Add(Items
                 .ToObservableChangeSet()
                 .AutoRefresh()
                 .Select(x => x.FirstOrDefault(item => item.Item.Current?.Selected == true))
                 .Where(x => x != null)
                 .Select(x => x.Item.Current)
                 .Subscribe(item => { Item = item; }));
-            _disposables = d;
         }
 
         #region Properties
@@ -108,7 +107,7 @@ namespace Plugin.App.Wpf.ViewModels.Configs
 
                 Dispatcher.Invoke(() =>
                 {
-                    ItemsCount = items?.Count() ?? 0;
+                    ItemsCount = items.Count;
                     Items.Clear();
                     Items.AddRange(items);
                 });

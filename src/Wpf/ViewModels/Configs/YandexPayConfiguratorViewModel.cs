@@ -52,10 +52,9 @@ namespace Plugin.App.Wpf.ViewModels.Configs
             LoadConfigCommand = ReactiveCommand.CreateFromObservable(LoadConfig);
             SaveConfigCommand = ReactiveCommand.CreateFromObservable(SaveConfig, CanSaveConfigObservable);
 
-            var d = new CompositeDisposable();
-            d.Add(LoadConfigCommand.ThrownExceptions.Subscribe(ex => { _logger.Error(ex, ex.Message); }));
-            d.Add(SaveConfigCommand.ThrownExceptions.Subscribe(ex => { _logger.Error(ex, ex.Message); }));
-            _disposables = d;
+            _disposables = new CompositeDisposable();
+            _disposables.Add(LoadConfigCommand.ThrownExceptions.Subscribe(ex => { _logger.Error(ex, ex.Message); }));
+            _disposables.Add(SaveConfigCommand.ThrownExceptions.Subscribe(ex => { _logger.Error(ex, ex.Message); }));
         }
 
         #region Properties
