@@ -139,12 +139,12 @@ namespace Plugin.App.Services.Configs
         {
             try
             {
-                var pars = new List<KeyValuePair<string, string>>
+                var attributes = new List<KeyValuePair<string, string>>
                 {
                     new KeyValuePair<string, string>("YandexPay.PosKey", config?.PosKey ?? " ")
                 };
 
-                _terminalService.UpdateAttributesAsync(pars).Wait();
+                _terminalService.UpdateAttributesAsync(attributes).Wait();
             }
             catch (Exception exp)
             {
